@@ -43,8 +43,9 @@ namespace GSM_NET_MONITOR
             //volba portů a spuštění měření
             ModemPort = AddControl(new ComboBox(), "Modem:", 10, 35, 120);
             GPSPort = AddControl(new ComboBox(), "GPS:", 210, 35, 120);
-            ModemPort.Items.AddRange(SerialPort.GetPortNames());
-            GPSPort.Items.AddRange(SerialPort.GetPortNames());
+            string[] PortNames = SerialPort.GetPortNames();
+            ModemPort.Items.AddRange(PortNames);
+            GPSPort.Items.AddRange(PortNames);
             StartButton = AddControl(new Button { Text = "Start" }, null, 420, 34, 80);
             StartButton.Click += StartButton_Click;
 

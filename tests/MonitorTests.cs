@@ -34,11 +34,7 @@ public class MonitorTests
     {
         MainForm Form = new MainForm();
         Form.GPSdata.ParseGPSMessage(Rmc);
-        Form.BTSlist.LoadMoni(MoniInCall);
-        Form.BTSlist.LoadOverview(BTSParamsList.PrepareMessage(Smonc));
-        BufferItem Item = new BufferItem();
-        Item.LoadDataFrom(Form.BTSlist, Form.GPSdata);
-        Form.Buffer.AddItem(Item);
+        foreach (string Reply in new[] { null, MoniInCall, Smonc, Csq }) Form.HandleReply(Reply);
         return Form;
     }
 

@@ -167,7 +167,7 @@ namespace GSM_NET_MONITOR
                 SW.Write("<HTML> \n\t<HEAD>\n\t\t");
                 SW.Write("<meta http-equiv=\"content-type\" content=\"text/html;charset=utf-8\">\n\t\t");
                 SW.Write("<title>GSM NET MONITOR</title>\n\t");
-                SW.Write("<HEAD>\n\t");
+                SW.Write("</HEAD>\n\t");
                 SW.Write("<BODY>\n\t\t");
                 SW.Write("<FONT FACE=\"Arial\" size=\"8\">\n\t\t");
                 SW.Write("<TABLE border = \"1\">\n\t\t\t");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 
 
@@ -57,13 +58,13 @@ namespace GSM_NET_MONITOR
                     + "  " + cas.Substring(0,2) + ":" + cas.Substring(2,2) + ":" + cas.Substring(4,2);
             
             // Position is formatted only when the status field is "A". The latitude is read as two
-            // degree digits and the longitude as three, with seconds taken from the characters
-            // after the decimal point.
+            // degree digits and the longitude as three; the fraction of a minute after them becomes
+            // whole seconds.
             if(varovani=="A")
                 LocationView.Text = "Pozice:  " + zemepisna_sirka.Substring(0, 2) + "°" + zemepisna_sirka.Substring(2, 2)
-                            + "'" + zemepisna_sirka.Substring(5, 2) + "\"" + polokoule_sirky + " "
+                            + "'" + ((int)(Decimal.Parse(zemepisna_sirka.Substring(4), CultureInfo.InvariantCulture) * 60)).ToString("00") + "\"" + polokoule_sirky + " "
                             + zemepisna_delka.Substring(0, 3) + "°" + zemepisna_delka.Substring(3, 2) + "'"
-                            + zemepisna_delka.Substring(6, 2) + "\"" + polokoule_delky;
+                            + ((int)(Decimal.Parse(zemepisna_delka.Substring(5), CultureInfo.InvariantCulture) * 60)).ToString("00") + "\"" + polokoule_delky;
             else LocationView.Text = "Pozice: NEZNÁMÁ";
             
             SpeedView.Text = "Rychlost: " + rychlost;

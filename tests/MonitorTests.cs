@@ -125,8 +125,9 @@ public class MonitorTests
         Gps.ParseGPSMessage(Rmc);
         Gps.ParseGPSMessage(Gga);
         Gps.ShowGPSInfo(Views[0], Views[1], Views[2], Views[3], Views[4]);
-        Assert.Equal(new[] { "Pozice:  50°05'20\"N 014°25'33\"E", "Viditelné satelity: 08",
-            "Čas/Datum:  13/12/26  12:35:19", "Rychlost: 0.5", "Směr: 54.7" }, Views.Select(View => View.Text));
+        string[] Fix = { "Pozice:  50°05'12\"N 014°25'20\"E", "Viditelné satelity: 08",
+            "Čas/Datum:  13/12/26  12:35:19", "Rychlost: 0.5", "Směr: 54.7" };
+        Assert.Equal(Fix, Views.Select(View => View.Text));
 
         Gps.ParseGPSMessage("$GPRMC,123520.000,V,,,,,,,131226,,,N*4F\r");
         Gps.ParseGPSMessage("$GPGGA,123520.000,,,,,0,00,,,M,,M,,*7F\r");

@@ -26,9 +26,10 @@ namespace GSM_NET_MONITOR
 
             if (Input.Contains("$GPRMC"))
             {
-                // Both sentences are split by comma and read by fixed field position, so a
-                // sentence with fewer fields throws IndexOutOfRangeException.
+                // Both sentences are split by comma and read by fixed field position; a sentence
+                // cut short before the last field read is dropped and the previous values stay.
                 ParsedMessage = Input.Split(',');
+                if (ParsedMessage.Length < 10) return;
 
                 cas = ParsedMessage[1];
                 datum = ParsedMessage[9];
@@ -43,6 +44,7 @@ namespace GSM_NET_MONITOR
             else if (Input.Contains("$GPGGA"))
             {
                 ParsedMessage = Input.Split(',');
+                if (ParsedMessage.Length < 8) return;
                 viditelne_satelity = ParsedMessage[7];
             }
         }
@@ -51,9 +53,9 @@ namespace GSM_NET_MONITOR
         public void ShowGPSInfo (Label LocationView, Label SatelitesView, Label TimeDateView, Label SpeedView, Label DirView)
         {
                       
-            // Time and date are shown only when the time field is ten characters long; otherwise
-            // the label keeps its previous text.
-            if (cas.Length == 10)         
+            // Time and date are shown only when the time field is ten characters long and the date
+            // field six; otherwise the label keeps its previous text.
+            if (cas.Length == 10 && datum.Length == 6)
                 TimeDateView.Text = "Čas/Datum:  " + datum.Substring(0, 2) + "/" + datum.Substring(2, 2) + "/" + datum .Substring(4,2)
                     + "  " + cas.Substring(0,2) + ":" + cas.Substring(2,2) + ":" + cas.Substring(4,2);
             

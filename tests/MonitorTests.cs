@@ -129,6 +129,15 @@ public class MonitorTests
             "Čas/Datum:  13/12/26  12:35:19", "Rychlost: 0.5", "Směr: 54.7" };
         Assert.Equal(Fix, Views.Select(View => View.Text));
 
+        // Sentences cut short, and a time without a date, change nothing.
+        Gps.ParseGPSMessage("$GPRMC,123520.000,A,50\r");
+        Gps.ParseGPSMessage("$GPGGA,123520.000,5005\r");
+        Gps.ShowGPSInfo(Views[0], Views[1], Views[2], Views[3], Views[4]);
+        Assert.Equal(Fix, Views.Select(View => View.Text));
+        Gps.ParseGPSMessage("$GPRMC,123520.000,V,,,,,,,,,,N*4F\r");
+        Gps.ShowGPSInfo(Views[0], Views[1], Views[2], Views[3], Views[4]);
+        Assert.Equal(Fix[2], Views[2].Text);
+
         Gps.ParseGPSMessage("$GPRMC,123520.000,V,,,,,,,131226,,,N*4F\r");
         Gps.ParseGPSMessage("$GPGGA,123520.000,,,,,0,00,,,M,,M,,*7F\r");
         Gps.ShowGPSInfo(Views[0], Views[1], Views[2], Views[3], Views[4]);

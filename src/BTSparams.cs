@@ -6,8 +6,8 @@ namespace GSM_NET_MONITOR
 {
     class BTSParams
     {
-        public string MobileCoutryCode = string.Empty;
-        public string NetworkCountryCode = string.Empty;
+        public string MobileCountryCode = string.Empty;
+        public string MobileNetworkCode = string.Empty;
         public string LocalAreaIdentity = string.Empty;
         public string CellID = string.Empty;
         public string BaseStationIdentityCode = string.Empty;
@@ -115,8 +115,8 @@ namespace GSM_NET_MONITOR
             foreach(BTSParams line in BTSList)
             {
                 LineItem = new ListViewItem();
-                LineItem.Text = line.MobileCoutryCode;
-                LineItem.SubItems.Add(line.NetworkCountryCode);
+                LineItem.Text = line.MobileCountryCode;
+                LineItem.SubItems.Add(line.MobileNetworkCode);
                 LineItem.SubItems.Add(line.LocalAreaIdentity);
                 LineItem.SubItems.Add(line.CellID);
                 LineItem.SubItems.Add(line.BaseStationIdentityCode);
@@ -146,10 +146,10 @@ namespace GSM_NET_MONITOR
                 switch (InnerLoopIdx)
                 {
                     case 1:
-                        temp.MobileCoutryCode = param;
+                        temp.MobileCountryCode = param;
                         break;
                     case 2:
-                        temp.NetworkCountryCode = param;
+                        temp.MobileNetworkCode = param;
                         break;
                     case 3:
                         temp.LocalAreaIdentity = param;

@@ -91,8 +91,8 @@ namespace GSM_NET_MONITOR
                     // The time is written in the current culture's format and read back with
                     // DateTime.Parse, so the file loads correctly only under a matching culture.
                     SW.Write(item.cas.ToString() + ";");
-                    foreach (string inchar in item.BTSsNames) SW.Write(inchar + ";");
-                    foreach (string inchar in item.BTSsRSSI) SW.Write(inchar + ";");
+                    foreach (string field in item.BTSsNames) SW.Write(field + ";");
+                    foreach (string field in item.BTSsRSSI) SW.Write(field + ";");
                     SW.Write(item.TA + ";");
                     SW.WriteLine(item.GPS);
                 }
@@ -178,8 +178,8 @@ namespace GSM_NET_MONITOR
                     SW.Write("<TR>\n\t\t\t\t");
                     // Values are written into the table as they are, without HTML escaping.
                     SW.Write("<TD width =\"240\">" + item.cas.ToString() + "</TD>");
-                    foreach (string inchar in item.BTSsNames) SW.Write("<TD width =\"45\">" + inchar + "</TD>");
-                    foreach (string inchar in item.BTSsRSSI) SW.Write("<TD width =\"45\">" + inchar + "</TD>");
+                    foreach (string field in item.BTSsNames) SW.Write("<TD width =\"45\">" + field + "</TD>");
+                    foreach (string field in item.BTSsRSSI) SW.Write("<TD width =\"45\">" + field + "</TD>");
                     SW.Write("<TD width =\"40\">" + item.TA + "</TD>");
                     SW.Write("<TD width =\"200\">" + item.GPS + "</TD>");
                     SW.Write("\n\t\t\t</TR>");

@@ -122,25 +122,25 @@ namespace GSM_NET_MONITOR
             {
                 string line;
                 string[]buff;
-                BufferItem ScoopItem;
+                BufferItem LoadedItem;
                 using (StreamReader SR = new StreamReader(filename))
                 {
                     //čtení a naplnění dat
                     while ((line = SR.ReadLine()) != null)
                     {
-                        ScoopItem = new BufferItem();
+                        LoadedItem = new BufferItem();
                         buff = line.Split(';');
 
                         // A line with fewer than 17 fields or an unparsable time ends the whole
                         // load with the error message.
-                        ScoopItem.cas = DateTime.Parse(buff[0]);
-                        for(int i=1; i<8; i++) ScoopItem.BTSsNames[i-1]= buff[i];
-                        for(int i=8; i<15; i++) ScoopItem.BTSsRSSI[i-8]= buff[i];
-                        ScoopItem.TA = buff[15];
-                        ScoopItem.GPS = buff[16];
+                        LoadedItem.cas = DateTime.Parse(buff[0]);
+                        for(int i=1; i<8; i++) LoadedItem.BTSsNames[i-1]= buff[i];
+                        for(int i=8; i<15; i++) LoadedItem.BTSsRSSI[i-8]= buff[i];
+                        LoadedItem.TA = buff[15];
+                        LoadedItem.GPS = buff[16];
 
                         // AddItem also enables the New and Save menu items for each line loaded.
-                        AddItem(ScoopItem);                    
+                        AddItem(LoadedItem);                    
                     }
                 }
                 MessageBox.Show("Soubor byl nahrán", "Informace", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -164,15 +164,13 @@ namespace GSM_NET_MONITOR
                         temp.Channel = param;
                         break;
                     case 7:
-                        string rssi = string.Empty;
                         try
                         {
                             // The raw value is offset by 113, so 20 becomes "-93"; text that is
                             // not a number stores "N/A".
-                            rssi = (Int32.Parse(param) - 113).ToString();
+                            temp.RSSI = (Int32.Parse(param) - 113).ToString();
                         }
-                        catch { rssi = "N/A"; }
-                        temp.RSSI = rssi;
+                        catch { temp.RSSI = "N/A"; }
                         break;
                     case 8:
                         temp.C1 = param;

@@ -60,7 +60,7 @@ namespace GSM_NET_MONITOR
             BERlow = AddControl(new TextBox { ReadOnly = true }, "BER od:", 10, 280, 120);
             BERhigh = AddControl(new TextBox { ReadOnly = true }, "BER do:", 210, 280, 120);
             string[] GPSTexts = new string[] { "Pozice:", "Viditelné satelity:", "Čas/Datum:", "Rychlost:", "Směr:" };
-            for (int i = 0; i < 5; i++) GPSLabels[i] = AddControl(new Label { Text = GPSTexts[i] }, null, 10, 315 + 20 * i, 400);
+            for (int i = 0; i < GPSLabels.Length; i++) GPSLabels[i] = AddControl(new Label { Text = GPSTexts[i] }, null, 10, 315 + 20 * i, 400);
 
             PollTimer.Interval = 250;
             PollTimer.Tick += PollTimer_Tick;
